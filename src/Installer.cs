@@ -153,7 +153,7 @@ namespace GWOPInstall
                         // /I{ABC}", the part after "/" is "I{ABC}". Splitting that on 'I' and '{'
                         // gives "", "" and "ABC}", so the argument becomes "/x{ABC}".
                         string znaczki = "/x{" + uninstall_path.Split("/".ToCharArray())[1].Split("I{".ToCharArray())[2];
-                        proces.StartInfo.FileName = uninstall_path.Split("/".ToCharArray())[0];
+                        proces.StartInfo.FileName = uninstall_path.Split("/".ToCharArray())[0].Trim();
                             proces.StartInfo.Arguments = "/norestart /q" + znaczki;
                         proces.StartInfo.UseShellExecute = false;
                         proces.StartInfo.CreateNoWindow = true;

@@ -1,0 +1,93 @@
+using System;
+using System.IO;
+using System.Threading;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using Xunit;
+
+namespace GWOPInstall.Tests
+{
+    // The install job as Mono's installutil runs it: OnBeforeInstall, Install, OnAfterInstall.
+    public class InstallTests
+    {
+        private const string UninstallKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
+        private const string LogFile = "C:\\nowypliczek.txt.";
+
+        static InstallTests()
+        {
+            string baseDir = AppDomain.CurrentDomain.BaseDirectory;
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(baseDir, "registry"));
+            Environment.SetEnvironmentVariable("PATH", Path.GetFullPath(Path.Combine(baseDir, "../../../../stubs")) + ":" + Environment.GetEnvironmentVariable("PATH"));
+            Directory.SetCurrentDirectory(baseDir);
+        }
+
+        [Fact]
+        public void OlderCopyIsLoggedAndItsRemovalStarted()
+        {
+            Register("{OLD}", "Generator Wniosków Płatniczych dla PO KL 1.0", "MsiExec.exe /I{1234-ABCD}");
+            Register("{OTHER}", "Other product", "MsiExec.exe /I{9999-0000}");
+
+            Assert.Equal(0, RunInstallUtil());
+
+            for (int i = 0; i < 50 && !File.Exists("msiexec.log"); i++)
+                Thread.Sleep(100);
+            string line = Assert.Single(File.ReadAllLines("msiexec.log"));
+            Assert.Contains("/norestart /q/x{1234-ABCD}", line);
+            Assert.Contains("MsiExec.exe /I{1234-ABCD}", File.ReadAllText(LogFile));
+        }
+
+        [Fact]
+        public void WithoutUninstallKeyInstallGoesOn()
+        {
+            Registry.LocalMachine.DeleteSubKeyTree(UninstallKey, false);
+
+            Assert.Equal(0, RunInstallUtil());
+
+            Assert.False(File.Exists(LogFile));
+            Assert.False(File.Exists("msiexec.log"));
+        }
+
+        private static void Register(string code, string displayName, string uninstallString)
+        {
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(UninstallKey + "\\" + code))
+            {
+                key.SetValue("DisplayName", displayName);
+                key.SetValue("UninstallString", uninstallString);
+            }
+        }
+
+        // Runs installutil on GWOPInstall.dll while a background thread closes each message box.
+        private static int RunInstallUtil()
+        {
+            File.Delete(LogFile);
+            File.Delete("msiexec.log");
+            bool done = false;
+            Thread closer = new Thread(() =>
+            {
+                while (!done)
+                {
+                    try
+                    {
+                        foreach (Form form in Application.OpenForms)
+                            form.BeginInvoke((MethodInvoker)form.Close);
+                    }
+                    catch (InvalidOperationException)
+                    {
+                    }
+                    Thread.Sleep(200);
+                }
+            });
+            closer.IsBackground = true;
+            closer.Start();
+            try
+            {
+                string installUtil = Path.Combine(Path.GetDirectoryName(typeof(object).Assembly.Location), "installutil.exe");
+                return AppDomain.CurrentDomain.ExecuteAssembly(installUtil, new[] { "GWOPInstall.dll" });
+            }
+            finally
+            {
+                done = true;
+            }
+        }
+    }
+}
