@@ -112,12 +112,12 @@ namespace GWOPInstall
 
         protected override void OnAfterInstall(IDictionary savedState)
         {
-            MessageBox.Show("after");
+            Trace.WriteLine("after");
             base.OnAfterInstall(savedState);
         }
         public override void Install(IDictionary stateSaver)
         {
-            MessageBox.Show("install");
+            Trace.WriteLine("install");
             base.Install(stateSaver);
         }
         protected override void OnBeforeInstall(IDictionary savedState)
@@ -125,7 +125,7 @@ namespace GWOPInstall
 
             try
             {
-                MessageBox.Show("beforeInstall");
+                Trace.WriteLine("beforeInstall");
                 // OpenSubKey returns null for a missing key. The resulting exception is caught
                 // below, and the install goes on without removing anything.
                 RegistryKey key = Registry.LocalMachine.OpenSubKey("SOFTWARE").OpenSubKey("Microsoft").OpenSubKey("Windows").OpenSubKey("CurrentVersion").OpenSubKey("Uninstall");
@@ -141,7 +141,7 @@ namespace GWOPInstall
 
                     if (display_name != null && display_name.Contains("Generator Wniosków Płatniczych dla PO KL"))
                     {
-                        MessageBox.Show("Znalazl");
+                        Trace.WriteLine("Znalazl");
                         System.IO.FileStream plik = new FileStream("C:\\nowypliczek.txt.", FileMode.OpenOrCreate);
                         using (StreamWriter writer = new StreamWriter(plik))
                         {
@@ -160,7 +160,7 @@ namespace GWOPInstall
                             // The process is not waited for, so the old copy's removal may still
                             // be running when the install continues.
                             proces.Start();
-                        MessageBox.Show("Proces odpalony");
+                        Trace.WriteLine("Proces odpalony");
 
                     }
 

@@ -1,13 +1,13 @@
 using System;
 using System.IO;
 using System.Threading;
-using System.Windows.Forms;
 using Microsoft.Win32;
 using Xunit;
 
 namespace GWOPInstall.Tests
 {
     // The install job as Mono's installutil runs it: OnBeforeInstall, Install, OnAfterInstall.
+    // Unattended: there is no display, so nobody could close a box.
     public class InstallTests
     {
         private const string UninstallKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
@@ -19,6 +19,7 @@ namespace GWOPInstall.Tests
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(baseDir, "registry"));
             Environment.SetEnvironmentVariable("PATH", Path.GetFullPath(Path.Combine(baseDir, "../../../../stubs")) + ":" + Environment.GetEnvironmentVariable("PATH"));
             Directory.SetCurrentDirectory(baseDir);
+            Environment.SetEnvironmentVariable("DISPLAY", null);
         }
 
         [Fact]
@@ -56,38 +57,12 @@ namespace GWOPInstall.Tests
             }
         }
 
-        // Runs installutil on GWOPInstall.dll while a background thread closes each message box.
         private static int RunInstallUtil()
         {
             File.Delete(LogFile);
             File.Delete("msiexec.log");
-            bool done = false;
-            Thread closer = new Thread(() =>
-            {
-                while (!done)
-                {
-                    try
-                    {
-                        foreach (Form form in Application.OpenForms)
-                            form.BeginInvoke((MethodInvoker)form.Close);
-                    }
-                    catch (InvalidOperationException)
-                    {
-                    }
-                    Thread.Sleep(200);
-                }
-            });
-            closer.IsBackground = true;
-            closer.Start();
-            try
-            {
-                string installUtil = Path.Combine(Path.GetDirectoryName(typeof(object).Assembly.Location), "installutil.exe");
-                return AppDomain.CurrentDomain.ExecuteAssembly(installUtil, new[] { "GWOPInstall.dll" });
-            }
-            finally
-            {
-                done = true;
-            }
+            string installUtil = Path.Combine(Path.GetDirectoryName(typeof(object).Assembly.Location), "installutil.exe");
+            return AppDomain.CurrentDomain.ExecuteAssembly(installUtil, new[] { "GWOPInstall.dll" });
         }
     }
 }
