@@ -142,7 +142,7 @@ namespace GWOPInstall
                     if (display_name != null && display_name.Contains("Generator Wniosków Płatniczych dla PO KL"))
                     {
                         Trace.WriteLine("Znalazl");
-                        System.IO.FileStream plik = new FileStream("C:\\nowypliczek.txt.", FileMode.OpenOrCreate);
+                        System.IO.FileStream plik = new FileStream("C:\\nowypliczek.txt.", FileMode.Create);
                         using (StreamWriter writer = new StreamWriter(plik))
                         {
                             writer.WriteLine(uninstall_path);
@@ -150,16 +150,17 @@ namespace GWOPInstall
 
                         System.Diagnostics.Process proces = new System.Diagnostics.Process();
                         // Builds the MSI removal switch from the product code. For "MsiExec.exe
-                        // /I{ABC}", the part after "/" is "I{ABC}". Splitting that on 'I' and '{'
-                        // gives "", "" and "ABC}", so the argument becomes "/x{ABC}".
-                        string znaczki = "/x{" + uninstall_path.Split("/".ToCharArray())[1].Split("I{".ToCharArray())[2];
+                        // /I{ABC}" or "/X{ABC}", the part after "/" is "I{ABC}" or "X{ABC}". Split
+                        // on '{', that gives "I" or "X" and "ABC}": the argument becomes "/x{ABC}".
+                        string znaczki = "/x{" + uninstall_path.Split("/".ToCharArray())[1].Split("{".ToCharArray())[1];
                         proces.StartInfo.FileName = uninstall_path.Split("/".ToCharArray())[0].Trim();
-                            proces.StartInfo.Arguments = "/norestart /q" + znaczki;
+                            proces.StartInfo.Arguments = "/norestart /q " + znaczki;
                         proces.StartInfo.UseShellExecute = false;
                         proces.StartInfo.CreateNoWindow = true;
-                            // The process is not waited for, so the old copy's removal may still
-                            // be running when the install continues.
+                            // The install goes on once the old copy's removal has ended; its exit
+                            // code is not checked.
                             proces.Start();
+                            proces.WaitForExit();
                         Trace.WriteLine("Proces odpalony");
 
                     }

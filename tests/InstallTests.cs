@@ -22,10 +22,12 @@ namespace GWOPInstall.Tests
             Environment.SetEnvironmentVariable("DISPLAY", null);
         }
 
-        [Fact]
-        public void OlderCopyIsLoggedAndItsRemovalStarted()
+        [Theory]
+        [InlineData("MsiExec.exe /I{1234-ABCD}")]
+        [InlineData("MsiExec.exe /X{1234-ABCD}")]
+        public void OlderCopyIsLoggedAndItsRemovalStarted(string uninstallString)
         {
-            Register("{OLD}", "Generator Wniosków Płatniczych dla PO KL 1.0", "MsiExec.exe /I{1234-ABCD}");
+            Register("{OLD}", "Generator Wniosków Płatniczych dla PO KL 1.0", uninstallString);
             Register("{OTHER}", "Other product", "MsiExec.exe /I{9999-0000}");
 
             Assert.Equal(0, RunInstallUtil());
@@ -33,8 +35,8 @@ namespace GWOPInstall.Tests
             for (int i = 0; i < 50 && !File.Exists("msiexec.log"); i++)
                 Thread.Sleep(100);
             string line = Assert.Single(File.ReadAllLines("msiexec.log"));
-            Assert.Contains("/norestart /q/x{1234-ABCD}", line);
-            Assert.Contains("MsiExec.exe /I{1234-ABCD}", File.ReadAllText(LogFile));
+            Assert.Contains("/norestart /q /x{1234-ABCD}", line);
+            Assert.Contains(uninstallString, File.ReadAllText(LogFile));
         }
 
         [Fact]
