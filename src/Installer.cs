@@ -24,7 +24,7 @@ namespace GWOPInstall
                 string targetDir = Context.Parameters["TARGETDIR"];
                 // The target folder itself; only its parent is used, after the target has been
                 // deleted.
-                DirectoryInfo parentDir = new DirectoryInfo(targetDir);
+                DirectoryInfo targetDirectory = new DirectoryInfo(targetDir);
 
                 try
                 {
@@ -42,7 +42,7 @@ namespace GWOPInstall
 
                 try
                 {
-                    DeleteParentDirectoryRecursive(parentDir.Parent);
+                    DeleteParentDirectoryRecursive(targetDirectory.Parent);
                 }
                 catch (Exception e)
                 {
