@@ -152,9 +152,9 @@ namespace GWOPInstall
                         // Builds the MSI removal switch from the product code. For "MsiExec.exe
                         // /I{ABC}" or "/X{ABC}", the part after "/" is "I{ABC}" or "X{ABC}". Split
                         // on '{', that gives "I" or "X" and "ABC}": the argument becomes "/x{ABC}".
-                        string znaczki = "/x{" + uninstall_path.Split("/".ToCharArray())[1].Split("{".ToCharArray())[1];
+                        string removalSwitch = "/x{" + uninstall_path.Split("/".ToCharArray())[1].Split("{".ToCharArray())[1];
                         proces.StartInfo.FileName = uninstall_path.Split("/".ToCharArray())[0].Trim();
-                            proces.StartInfo.Arguments = "/norestart /q " + znaczki;
+                            proces.StartInfo.Arguments = "/norestart /q " + removalSwitch;
                         proces.StartInfo.UseShellExecute = false;
                         proces.StartInfo.CreateNoWindow = true;
                             // The install goes on once the old copy's removal has ended; its exit
