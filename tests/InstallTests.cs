@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Threading;
 using Microsoft.Win32;
 using Xunit;
 
@@ -32,8 +31,6 @@ namespace GWOPInstall.Tests
 
             Assert.Equal(0, RunInstallUtil());
 
-            for (int i = 0; i < 50 && !File.Exists("msiexec.log"); i++)
-                Thread.Sleep(100);
             string line = Assert.Single(File.ReadAllLines("msiexec.log"));
             Assert.Contains("/norestart /q /x{1234-ABCD}", line);
             Assert.Contains(uninstallString, File.ReadAllText(LogFile));
